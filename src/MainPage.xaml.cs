@@ -593,7 +593,6 @@ namespace TorriDor
 
             switch (e.Status)
             {
-                case GeoPositionStatus.Ready:
                 case GeoPositionStatus.Disabled:
                     tempLocationUrl = null;
                     if (watcher != null)
@@ -609,6 +608,7 @@ namespace TorriDor
                     ReloadStaleFormPages();
                     watcher = null;
                     break;
+                case GeoPositionStatus.Ready:
                 case GeoPositionStatus.Initializing:
                 case GeoPositionStatus.NoData:
                     break;

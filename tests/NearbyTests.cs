@@ -32,5 +32,46 @@ namespace TorriDor.Tests
             phone.Gps(19.4326, -99.1332);
             Assert.Equal(GpsError, LastLine);
         }
+
+        [Fact]
+        public void LocationOffIsAnError()
+        {
+            Start();
+            phone.GpsOff();
+            phone.Tap("Nearby");
+
+            Assert.Equal(new[] { GpsError }, Shown(() => phone.Tap("allow")));
+        }
+
+        [Fact]
+        public void CancelClosesThePromptAndTheNextNearbyAsksAgain()
+        {
+            Start();
+            phone.Tap("Nearby");
+            phone.Tap("cancel");
+
+            Assert.Equal(new[] { Prompt }, Shown(() => phone.Tap("Nearby")));
+        }
+
+        [Fact]
+        public void BackClosesThePromptWithoutAHistoryStep()
+        {
+            Start();
+            phone.Tap("Home");
+            phone.Tap("Nearby");
+
+            Assert.Empty(Shown(phone.Back));
+            Assert.False(phone.Closed);
+            Assert.False(phone.Tap("allow"));
+        }
+
+        [Fact]
+        public void ThePrivacyPolicyLinkOpensItsPage()
+        {
+            Start();
+            phone.Tap("Nearby");
+
+            Assert.Equal(new[] { "browser: " + Site + "pages/privacy.html" }, Shown(() => phone.Tap("Privacy policy")));
+        }
     }
 }

@@ -150,8 +150,7 @@ namespace Microsoft.Phone.Shell
 
     public class ApplicationBarIconButton
     {
-        public ApplicationBarIconButton(Uri iconUri) { IconUri = iconUri; }
-        public Uri IconUri { get; }
+        public ApplicationBarIconButton(Uri iconUri) { }
         public string Text { get; set; }
         public event EventHandler Click;
         internal void OnClick() { Click?.Invoke(this, EventArgs.Empty); }

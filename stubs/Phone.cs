@@ -37,7 +37,7 @@ namespace Stubs
         }
 
         public bool Closed { get; private set; }
-        public PhoneApplicationPage Page { get { return (PhoneApplicationPage)Frame.Content; } }
+        private PhoneApplicationPage Page { get { return (PhoneApplicationPage)Frame.Content; } }
         public WebBrowser Browser { get { return ((Grid)Page.Content).Children.OfType<WebBrowser>().First(); } }
 
         /// <summary>Starts the app; with the state of a deactivated app that the phone ended, it is activated instead of launched.</summary>

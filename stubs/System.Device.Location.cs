@@ -36,8 +36,7 @@ namespace System.Device.Location
 
     public class GeoCoordinateWatcher
     {
-        public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy) { DesiredAccuracy = desiredAccuracy; }
-        public GeoPositionAccuracy DesiredAccuracy { get; }
+        public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy) { }
         public double MovementThreshold { get; set; }
         public GeoPositionPermission Permission { get { return Phone.Current.LocationOn ? GeoPositionPermission.Granted : GeoPositionPermission.Denied; } }
         public event EventHandler<GeoPositionStatusChangedEventArgs> StatusChanged;

@@ -4,9 +4,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Windows.Controls;
+using System.Linq;
 using System.Windows.Media;
 using System.Windows.Threading;
+using Stubs;
 
 namespace System.Windows
 {
@@ -25,12 +26,8 @@ namespace System.Windows
 
     public struct Thickness
     {
-        public Thickness(double uniformLength) : this(uniformLength, uniformLength, uniformLength, uniformLength) { }
-        public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public double Left { get; }
-        public double Top { get; }
-        public double Right { get; }
-        public double Bottom { get; }
+        public Thickness(double uniformLength) { }
+        public Thickness(double left, double top, double right, double bottom) { }
     }
 
     public struct GridLength
@@ -107,23 +104,19 @@ namespace System.Windows.Threading
 
 namespace System.Windows.Media
 {
-    public struct Color
-    {
-        public byte R, G, B;
-    }
+    public struct Color { }
 
     public static class Colors
     {
         public static Color Black { get; } = new Color();
-        public static Color White { get; } = new Color { R = 255, G = 255, B = 255 };
+        public static Color White { get; } = new Color();
     }
 
     public class Brush { }
 
     public class SolidColorBrush : Brush
     {
-        public SolidColorBrush(Color color) { Color = color; }
-        public Color Color { get; }
+        public SolidColorBrush(Color color) { }
     }
 }
 
@@ -178,9 +171,6 @@ namespace System.Windows.Controls
 
 namespace System.Windows.Controls.Primitives
 {
-    using System.Linq;
-    using Stubs;
-
     public class ButtonBase : ContentControl
     {
         public event RoutedEventHandler Click;

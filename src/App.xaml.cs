@@ -162,7 +162,7 @@ namespace TorriDor
             // old file was already deleted.
             try
             {
-                IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+                using IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
 
                 // If the file already exists, delete it before recreating it.
 
@@ -181,12 +181,10 @@ namespace TorriDor
 
                 // create the file
 
-                StreamWriter writer = new StreamWriter(isoFile.OpenFile(isoFileName, FileMode.Create));
+                using StreamWriter writer = new StreamWriter(isoFile.OpenFile(isoFileName, FileMode.Create));
 
                 // write it into the file
                 writer.Write(value);
-                writer.Close();
-                writer.Dispose();
             }
             catch (Exception)
             {

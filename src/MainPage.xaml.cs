@@ -565,6 +565,7 @@ namespace TorriDor
                 webViewLoadingImg.Visibility = Visibility.Collapsed;
                 progressBarPanel.Visibility = Visibility.Collapsed;
                 MessageBox.Show(AppResources.gps_error_1, AppResources.gps_error_title_1, MessageBoxButton.OK);
+                watcher.Dispose();
                 watcher = null;
                 ReloadStaleFormPages();
                 return;
@@ -598,6 +599,7 @@ namespace TorriDor
                     if (watcher != null)
                     {
                         watcher.Stop();
+                        watcher.Dispose();
                     }
                     webViewLoadingImg.Visibility = Visibility.Collapsed;
                     progressBarPanel.Visibility = Visibility.Collapsed;
@@ -642,6 +644,7 @@ namespace TorriDor
             if (watcher != null)
             {
                 watcher.Stop();
+                watcher.Dispose();
                 watcher = null;
             }
         }

@@ -34,7 +34,7 @@ namespace System.Device.Location
         public GeoPositionStatus Status { get; }
     }
 
-    public class GeoCoordinateWatcher
+    public class GeoCoordinateWatcher : IDisposable
     {
         public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy) { }
         public double MovementThreshold { get; set; }
@@ -44,6 +44,7 @@ namespace System.Device.Location
 
         public void Start() { Phone.Current.Watchers.Add(this); }
         public void Stop() { Phone.Current.Watchers.Remove(this); }
+        public void Dispose() { Stop(); StatusChanged = null; PositionChanged = null; }
 
         internal void OnStatusChanged(GeoPositionStatus status) { StatusChanged?.Invoke(this, new GeoPositionStatusChangedEventArgs(status)); }
         internal void OnPositionChanged(GeoCoordinate location) { PositionChanged?.Invoke(this, new GeoPositionChangedEventArgs<GeoCoordinate>(new GeoPosition<GeoCoordinate>(location))); }

@@ -123,18 +123,18 @@ namespace TorriDor
         {
             if (data != null && !data.Equals(""))
             {
-                int ix = data.IndexOf(",end");
+                int ix = data.IndexOf(App.END_STRING);
                 if (ix > 0) data = data.Substring(0, ix);
-                String[] components = data.Split(new String[] { ",date=" }, StringSplitOptions.RemoveEmptyEntries);
+                String[] components = data.Split(new String[] { App.DATE_PREFIX }, StringSplitOptions.RemoveEmptyEntries);
                 if (components.Length != 2) return;
                 DateTime storedStateDate = new DateTime(long.Parse(components[1]));
                 DateTime curListTime = DateTime.Now.AddMinutes(-30);
                 if (curListTime <= storedStateDate)
                 {
                     String newStateString = components[0];
-                    if (newStateString.StartsWith("state="))
+                    if (newStateString.StartsWith(App.STATE_PREFIX))
                     {
-                        newStateString = newStateString.Substring("state=".Length);
+                        newStateString = newStateString.Substring(App.STATE_PREFIX.Length);
                         SetCurrentStateStringOnLoad(newStateString);
                     }
                 }

@@ -352,9 +352,9 @@ namespace TorriDor
             promptHeader.Foreground = new SolidColorBrush(Colors.White);
             promptHeader.TextWrapping = TextWrapping.Wrap;
             promptHeader.Margin = new Thickness(20, 60, 20, 20);
-            Grid.SetRow((FrameworkElement)promptHeader, 0);
-			Grid.SetColumn((FrameworkElement)promptHeader, 0);
-			Grid.SetColumnSpan((FrameworkElement)promptHeader, 2);
+            Grid.SetRow(promptHeader, 0);
+			Grid.SetColumn(promptHeader, 0);
+			Grid.SetColumnSpan(promptHeader, 2);
 			
             TextBlock promptBody = new TextBlock();
             promptBody.Width = popupSize.Width - 40;
@@ -366,9 +366,9 @@ namespace TorriDor
             promptBody.Foreground = new SolidColorBrush(Colors.White);
             promptBody.TextWrapping = TextWrapping.Wrap;
             promptBody.Margin = new Thickness(20);
-            Grid.SetRow((FrameworkElement)promptBody, 1);
-			Grid.SetColumn((FrameworkElement)promptBody, 0);
-			Grid.SetColumnSpan((FrameworkElement)promptBody, 2);
+            Grid.SetRow(promptBody, 1);
+			Grid.SetColumn(promptBody, 0);
+			Grid.SetColumnSpan(promptBody, 2);
 
             HyperlinkButton promptLink = new HyperlinkButton();
             promptLink.Content = AppResources.privacy_policy;
@@ -379,9 +379,9 @@ namespace TorriDor
             promptLink.Margin = new Thickness(8, 20, 8, 20);
             promptLink.HorizontalAlignment = HorizontalAlignment.Left;
             promptLink.VerticalAlignment = VerticalAlignment.Top;
-            Grid.SetRow((FrameworkElement)promptLink, 2);
-			Grid.SetColumn((FrameworkElement)promptLink, 0);
-			Grid.SetColumnSpan((FrameworkElement)promptLink, 2);
+            Grid.SetRow(promptLink, 2);
+			Grid.SetColumn(promptLink, 0);
+			Grid.SetColumnSpan(promptLink, 2);
 
             Button promptAllowButton = new Button();
             promptAllowButton.Content = AppResources.allow_button.ToLower();
@@ -393,8 +393,8 @@ namespace TorriDor
             promptAllowButton.Margin = new Thickness(10);
             promptAllowButton.Background = new SolidColorBrush(Colors.Black);
             promptAllowButton.Foreground = new SolidColorBrush(Colors.White);
-            Grid.SetRow((FrameworkElement)promptAllowButton, 4);
-            Grid.SetColumn((FrameworkElement)promptAllowButton, 0);
+            Grid.SetRow(promptAllowButton, 4);
+            Grid.SetColumn(promptAllowButton, 0);
 
             Button promptCancelButton = new Button();
             promptCancelButton.HorizontalAlignment = HorizontalAlignment.Center;
@@ -406,8 +406,8 @@ namespace TorriDor
             promptCancelButton.Margin = new Thickness(10);
             promptCancelButton.Background = new SolidColorBrush(Colors.Black);
             promptCancelButton.Foreground = new SolidColorBrush(Colors.White);
-            Grid.SetRow((FrameworkElement)promptCancelButton, 4);
-            Grid.SetColumn((FrameworkElement)promptCancelButton, 1);
+            Grid.SetRow(promptCancelButton, 4);
+            Grid.SetColumn(promptCancelButton, 1);
 
             
             gpsPromptContent.Width = popupSize.Width;

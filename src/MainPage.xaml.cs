@@ -147,8 +147,7 @@ namespace TorriDor
         }
         public string GetCurrentStateString()
         {
-            string retStr = "url:" + this.currentUrl + "|isGpsAllowed:"+isGpsAllowed;
-            return retStr;
+            return "url:" + this.currentUrl + "|isGpsAllowed:"+isGpsAllowed;
         }
         public string ParseUrlFromStateString(string newStateString)
         {
@@ -460,8 +459,7 @@ namespace TorriDor
 
         private string getLocalizedBaseUrl()
         {
-            String retVal = "http://" + AppResources.TA_BASE_URL + "/";
-            return retVal;
+            return "http://" + AppResources.TA_BASE_URL + "/";
 
         }
         private void phone_ScriptNotify(object sender, NotifyEventArgs e)
@@ -717,17 +715,16 @@ namespace TorriDor
         {
             progressBarPanel.Value = 0;
             progressBarPanel.Visibility = Visibility.Visible;
-            string curUri = e.Uri.ToString();
-            if (curUri.Contains("APP_LAT") || curUri.Contains("APP_LNG"))
+            string eventUrl = e.Uri.ToString();
+            if (eventUrl.Contains("APP_LAT") || eventUrl.Contains("APP_LNG"))
             {
-                HandleGPSLookup(curUri);
+                HandleGPSLookup(eventUrl);
                 e.Cancel = true;
                 return;
             }
             
             if (!isGoingBack)
             {
-                string eventUrl = e.Uri.ToString();
                 if (!eventUrl.Contains("MobileWinphoneLauncher") && !eventUrl.Contains("/Commerce") && !eventUrl.Contains("/ShowUrl"))
                 {
                     // if it is a new search, don't add to the stack
@@ -851,10 +848,9 @@ namespace TorriDor
                 }
             }
 
-            string nurl = e.Uri.ToString();
-            if (!nurl.Contains("/Commerce") && !nurl.Contains("/ShowUrl"))
+            if (!eventUrl.Contains("/Commerce") && !eventUrl.Contains("/ShowUrl"))
             {
-                currentUrl = nurl;
+                currentUrl = eventUrl;
                 if (!isGoingBack)
                 {
                     navigationStack.Push(e.Uri);

@@ -659,15 +659,15 @@ namespace TorriDor
         {
             ApplicationBar = new ApplicationBar();
 
-            ApplicationBarIconButton button1 = new ApplicationBarIconButton(new Uri("/Images/iphone_home.png", UriKind.Relative));
-            button1.Text = AppResources.home_button;
-            button1.Click += new EventHandler(ApplicationBarIconButton_Click);
-            ApplicationBar.Buttons.Add(button1);
+            ApplicationBarIconButton homeButton = new ApplicationBarIconButton(new Uri("/Images/iphone_home.png", UriKind.Relative));
+            homeButton.Text = AppResources.home_button;
+            homeButton.Click += new EventHandler(HomeButton_Click);
+            ApplicationBar.Buttons.Add(homeButton);
 
-            ApplicationBarIconButton button2 = new ApplicationBarIconButton(new Uri("/Images/iphone_cross.png", UriKind.Relative));
-            button2.Text = AppResources.nearby_button;
-            button2.Click += new EventHandler(ApplicationBarIconButton_Click_1);
-            ApplicationBar.Buttons.Add(button2);
+            ApplicationBarIconButton nearbyButton = new ApplicationBarIconButton(new Uri("/Images/iphone_cross.png", UriKind.Relative));
+            nearbyButton.Text = AppResources.nearby_button;
+            nearbyButton.Click += new EventHandler(NearbyButton_Click);
+            ApplicationBar.Buttons.Add(nearbyButton);
 
             AddMySavesButton();
 
@@ -681,20 +681,20 @@ namespace TorriDor
         {
             GoHome();
         }
-        private void ApplicationBarIconButton_Click(object sender, EventArgs e)
+        private void HomeButton_Click(object sender, EventArgs e)
         {
             GoHome();
         }
 
 
-        private void ApplicationBarIconButton_Click_1(object sender, EventArgs e)
+        private void NearbyButton_Click(object sender, EventArgs e)
         {
 
             NearMeNow();
         }
 
 
-        private void ApplicationBarIconButton_Click_2(object sender, EventArgs e)
+        private void MySavesButton_Click(object sender, EventArgs e)
         {
 
             MySaves();
@@ -706,7 +706,7 @@ namespace TorriDor
             {
                 mySavesButton = new ApplicationBarIconButton(new Uri("/Images/appbar.favs.rest.png", UriKind.Relative));
                 mySavesButton.Text = AppResources.my_saves;
-                mySavesButton.Click += new EventHandler(ApplicationBarIconButton_Click_2);
+                mySavesButton.Click += new EventHandler(MySavesButton_Click);
                 ApplicationBar.Buttons.Add(mySavesButton);
             }
         }

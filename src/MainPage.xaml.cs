@@ -128,8 +128,8 @@ namespace TorriDor
                 String[] components = data.Split(new String[] { App.DATE_PREFIX }, StringSplitOptions.RemoveEmptyEntries);
                 if (components.Length != 2) return;
                 DateTime storedStateDate = new DateTime(long.Parse(components[1]));
-                DateTime curListTime = DateTime.Now.AddMinutes(-30);
-                if (curListTime <= storedStateDate)
+                DateTime oldestValidDate = DateTime.Now.AddMinutes(-30);
+                if (oldestValidDate <= storedStateDate)
                 {
                     String newStateString = components[0];
                     if (newStateString.StartsWith(App.STATE_PREFIX))
@@ -496,17 +496,17 @@ namespace TorriDor
                 else if (e.Value.StartsWith("mailto:"))
                 {
                     EmailComposeTask emailcomposeTask = new EmailComposeTask();
-                    string tmail = e.Value.Substring("mailto:".Length);
-                    string emailtext="";
-                    int ix = tmail.IndexOf("?subject=");
+                    string emailAddress = e.Value.Substring("mailto:".Length);
+                    string emailSubject="";
+                    int ix = emailAddress.IndexOf("?subject=");
                     if (ix >= 0)
                     {
-                        emailtext = tmail.Substring(ix + "?subject=".Length);
-                        tmail = tmail.Substring(0, ix);
+                        emailSubject = emailAddress.Substring(ix + "?subject=".Length);
+                        emailAddress = emailAddress.Substring(0, ix);
                     }
-                    emailcomposeTask.To = tmail;
-                    if (!emailtext.Equals("")) {
-                        emailcomposeTask.Subject = emailtext;
+                    emailcomposeTask.To = emailAddress;
+                    if (!emailSubject.Equals("")) {
+                        emailcomposeTask.Subject = emailSubject;
                     }
                     emailcomposeTask.Show();
                 }
@@ -771,8 +771,8 @@ namespace TorriDor
             }
             try
             {
-                string isJsFunction = (string) webView.InvokeScript("taIsSavesDisabled");
-                if (isJsFunction != null && isJsFunction.Equals("true"))
+                string isSavesDisabled = (string) webView.InvokeScript("taIsSavesDisabled");
+                if (isSavesDisabled != null && isSavesDisabled.Equals("true"))
                 {
                     if (ApplicationBar == null)
                     {
